@@ -1,0 +1,35 @@
+using System;
+namespace Symbol.MagStripe2
+{
+	/// <summary>
+	/// Summary description for DebugModeException.
+	/// </summary>
+	internal class DebugModeException : System.Exception
+	{
+		private int num;
+
+		/// <summary>
+		/// Keeps a numeric value next to the message, readable through DebugResult.
+		/// </summary>
+		internal DebugModeException(string sMessage, int debugInfo) : base(sMessage)
+		{
+			num = debugInfo;
+		}
+
+		public int DebugResult
+		{
+			get{ return num;}
+		}
+	}
+	/// <summary>
+	/// Summary description for DebugModeUnsupportedEnumValue.
+	/// </summary>
+	internal class DebugModeUnsupportedEnumValue : DebugModeException
+	{
+		/// <summary>
+		/// Adds nothing beyond the type and passes both values to the base.
+		/// </summary>
+		internal DebugModeUnsupportedEnumValue(string sMessage, int debugInfo) : base(sMessage, debugInfo)
+		{}
+	}
+}
