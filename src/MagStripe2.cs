@@ -330,6 +330,11 @@ namespace Symbol.MagStripe2
 			GlobalMagData = null;
 			PINData = null;
 			pDisposed = false;
+
+			// Invoke needs a window handle, created here on the thread that creates this object.
+			OnSwipeInvokeControl.CreateControl();
+			OnPINEnterInvokeControl.CreateControl();
+			OnStatusInvokeControl.CreateControl();
 		}
 
 				
