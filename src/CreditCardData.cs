@@ -144,7 +144,8 @@ namespace Symbol.MagStripe2
 					int Month = 0;
 
 
-					// Missing or non-numeric year or month digits fall back to January 2002.
+					// Missing or non-numeric year or month digits, or a month the calendar cannot
+					// take, fall back to January 2002.
 					try
 					{
 						//Get Year
@@ -152,6 +153,7 @@ namespace Symbol.MagStripe2
 
 						//Get Month
 						Month = Convert.ToInt32(track1Data.Substring(index+3, 2));
+						DateTime.DaysInMonth(Year + 2000, Month);
 					}
 					//some cards have number ending with ^0000, for which we need to guess the exp date
 					catch
