@@ -152,7 +152,7 @@ namespace Symbol.MagStripe2
                 index = strData.IndexOf(sentinels[i].StartSentinel, index);
                 if (index != -1)
                 {                    
-                    index2 = strData.IndexOf(sentinels[i].EndSentinel, index);
+                    index2 = strData.IndexOf(sentinels[i].EndSentinel, index + sentinels[i].StartSentinel.Length);
                     if (index2 != -1)
                     {
                         extractedData = strData.Substring((index + sentinels[i].StartSentinel.Length), (index2 - index - sentinels[i].StartSentinel.Length));
