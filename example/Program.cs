@@ -4,7 +4,7 @@ using Symbol.MagStripe2;
 namespace Example
 {
 	/// <summary>
-	/// Lists the readers, opens the first (or the one named on the command line), reads one swipe
+	/// Opens the first reader (or the one named on the command line), lists the readers, reads one swipe
 	/// and, on a DCR reader, takes a debit PIN for the card's number.
 	/// </summary>
 	class Program
@@ -12,11 +12,10 @@ namespace Example
 		[STAThread]
 		static void Main(string[] args)
 		{
-			foreach (Device device in Devices.SupportedDevices)
-				Console.WriteLine("Reader {0} ({1}) on {2}: {3}", device.DeviceName, device.DllName, device.PortName, device.FriendlyName);
-
 			using (MagStripe2 reader = args.Length > 0 ? new MagStripe2(args[0]) : new MagStripe2())
 			{
+				foreach (Device device in Devices.SupportedDevices)
+					Console.WriteLine("Reader {0} ({1}) on {2}: {3}", device.DeviceName, device.DllName, device.PortName, device.FriendlyName);
 				reader.OnStatus += delegate(StatusData status) { Console.WriteLine("Status: {0}", status.Text); };
 				Console.WriteLine("Firmware {0}, driver {1}, API {2}", reader.Version.FWVersion, reader.Version.DLLVersion, reader.Version.APIVersion);
 

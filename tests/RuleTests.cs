@@ -92,6 +92,10 @@ namespace Symbol.MagStripe2.Tests
 				Assert.Equal((int)Results.MSR_ERR_PARAMETER, ResultOf(e));
 				Assert.Equal("MSR_GetPINBlock: " + Message("MSR_ERR_PARAMETER"), e.Message);
 			}
+			// A driver code's message is looked up by its name, which may be any of its aliases.
+			foreach (string name in Enum.GetNames(typeof(Results)))
+				if (name.StartsWith("MSR"))
+					Message(name);
 		}
 	}
 }
