@@ -441,6 +441,7 @@ namespace Symbol.MagStripe2
 			{
 				PInvokes.Close();
 				PInvokes.ipMsrHandle = IntPtr.Zero;
+				ipMsrHandle = IntPtr.Zero;
 			}			
 		}
 		#endregion
@@ -529,10 +530,10 @@ namespace Symbol.MagStripe2
 			else//and swipe is pending
 			{
 				// A second request while one is pending gets an empty result marked PENDING; no
-				// second read is started.
-				GlobalMagData = new MagStripeData(0);
-				GlobalMagData.pResult = Results.PENDING;
-				return GlobalMagData;
+				// second read is started, and the pending read keeps its data object.
+				MagStripeData pendingData = new MagStripeData(0);
+				pendingData.pResult = Results.PENDING;
+				return pendingData;
 			}
 
 			// Valid range is 1000 to 300000 ms. Enable has already run, so the device stays open
@@ -607,13 +608,18 @@ namespace Symbol.MagStripe2
 			lock(AccessPendingSwipe)
 				pbSwipePending = true;
 
+			// The completion event of an earlier swipe is reset, so Dispose waits for this thread.
+			if (pSwipeThreadCompletedEvent != null)
+				pSwipeThreadCompletedEvent.Reset();
+
 			// StartReadThread then busy-waits until the thread sets pbSwipeThreadRunning, so
-			// SwipeCancel and Disable can rely on that flag afterwards.
+			// SwipeCancel and Disable can rely on that flag afterwards, or until the thread has
+			// already ended and cleared the pending flag.
 			Thread SwipeThrd = new Thread(new ThreadStart(SwipeThread));
 			SwipeThrd.Start();
 
 			// wait for the thread to start before we continue processing
-			while(!pbSwipeThreadRunning)
+			while(!pbSwipeThreadRunning && pbSwipePending)
 				Thread.Sleep(1);
 
 		}
@@ -666,8 +672,8 @@ namespace Symbol.MagStripe2
 
         /// <summary>
         /// Non-blocking PIN entry; the result arrives through OnPINEnter. Timeout must fit the
-        /// ushort passed to the reader (0 to 65535). The method returns only after the worker
-        /// thread has set pbIsPINPending.
+        /// ushort passed to the reader (0 to 65535). pbIsPINPending is set before the worker
+        /// thread starts, so IsPINPending is already true when this method returns.
         /// </summary>
         public Results EnterDebitPIN(int Timeout, string PANData)
         {
@@ -686,10 +692,11 @@ namespace Symbol.MagStripe2
 
 
 			ThreadStart PinThreadDelegate = delegate { EnterDebitPINCall(Timeout, PANData); };   
+			lock(AccessPINPendObject)
+				pbIsPINPending = true;
+			if (pPINEnterThreadCompletedEvent != null)
+				pPINEnterThreadCompletedEvent.Reset();
 			new Thread(PinThreadDelegate).Start();
-
-			while(!pbIsPINPending)
-				Thread.Sleep(1);
 
 			return Results.SUCCESS;
         }
@@ -814,7 +821,7 @@ namespace Symbol.MagStripe2
 				{
 					// The sampled and decode flags are fetched only after a successful read;
 					// DecodeSwipeData uses the decode flags to pick tracks.
-					PInvokes.GetStatus(
+					Result = PInvokes.GetStatus(
 						ref GlobalMagData.pTrack1Sampled,
 						ref GlobalMagData.pTrack2Sampled,
 						ref GlobalMagData.pTrack3Sampled,
@@ -838,10 +845,15 @@ namespace Symbol.MagStripe2
 				GlobalMagData.pPANData = null;
 				switch (Result)
 				{
-					// After a power-down the reader is closed and opened again.
+					// After a power-down the reader is closed and opened again. The read has ended, so
+					// the pending flag is cleared first and Disable does not wait for this thread.
 					case Results.MSR_ERR_POWERDOWN:		// Re-init after power down
+						lock(AccessPendingSwipe)
+							pbSwipePending = false;
 						Disable();
 						Enable();
+						pDisabling = false;
+						GlobalMagData.pResult = Result;
 						break;
 					case Results.MSR3000_ERR_DEVICEREMOVED:	// Just report it.
 						GlobalMagData.pResult = Result;
@@ -915,7 +927,9 @@ namespace Symbol.MagStripe2
 		{
 			// Disable flushes and closes the reader first. Dispose then waits up to 1 s for each
 			// worker. If a worker does not finish in time, its handlers and controls are left in
-			// place.
+			// place. A second call does nothing.
+			if (pDisposed)
+				return;
 			Dispose(true);
 
 			if(pSwipeThreadCompletedEvent != null)

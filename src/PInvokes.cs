@@ -325,7 +325,7 @@ namespace Symbol.MagStripe2
         /// <summary>
         /// This method calls the MSRAPI32 DLL function MSR_GetStatus.
         /// </summary>
-        internal void GetStatus(ref bool bTrack1Sampled, ref bool bTrack2Sampled,
+        internal Results GetStatus(ref bool bTrack1Sampled, ref bool bTrack2Sampled,
                                 ref bool bTrack3Sampled, ref bool bTrack1Decode,
                                 ref bool bTrack2Decode, ref bool bTrack3Decode)
         {
@@ -335,7 +335,7 @@ namespace Symbol.MagStripe2
             uTrack1Sampled = uTrack2Sampled = uTrack3Sampled = 0;
             uTrack1Decode = uTrack2Decode = uTrack3Decode = 0;
 
-			// The result code is ignored. If the call fails, all six flags come back false because
+			// The result code is returned. If the call fails, all six flags come back false because
 			// of the zero defaults set above.
 			Results rc = (Results)MSR_GetStatus(ipMsrHandle, ref uTrack1Sampled, ref uTrack2Sampled, ref uTrack3Sampled,
 									ref uTrack1Decode, ref uTrack2Decode, ref uTrack3Decode);
@@ -348,6 +348,7 @@ namespace Symbol.MagStripe2
             bTrack1Decode = Convert.ToBoolean(uTrack1Decode);
             bTrack2Decode = Convert.ToBoolean(uTrack2Decode);
             bTrack3Decode = Convert.ToBoolean(uTrack3Decode);
+            return rc;
         }
 
         /// <summary>

@@ -106,12 +106,16 @@ namespace Symbol.MagStripe2.Tests
 
 				Assert.Equal(Results.SUCCESS, reader.Swipe());
 				Assert.Equal(Results.PENDING, reader.Swipe());
-				Assert.Equal(Results.PENDING, reader.SwipeWait(5000).Result);
+				Pump(() => states.Count == 1);
+				// Refused while the swipe is being read, without touching the read's data.
+				MagStripeData refused = reader.SwipeWait(5000);
 				SwipeCard(Card);
 				Pump(() => swiped != null);
 
+				Assert.Equal(Results.PENDING, refused.Result);
 				Assert.Equal(new[] { States.READY, States.IDLE }, states.ToArray());
 				Assert.Equal(Results.SUCCESS, swiped.Result);
+				Assert.Equal(Card, swiped.Data);
 				Assert.Equal(PAN, swiped.PANData);
 				Assert.Equal(Thread.CurrentThread.ManagedThreadId, thread);
 			}
@@ -235,12 +239,35 @@ namespace Symbol.MagStripe2.Tests
 			reader.OnStatus += delegate(StatusData status) { states.Add(status.State); };
 
 			reader.Dispose();
+			reader.Dispose();
 
 			Assert.False(reader.IsEnabled);
 			Assert.Equal(new[] { States.STOPPED }, states.ToArray());
 			Assert.Throws<ObjectDisposedException>(() => reader.Enable());
 			Assert.Throws<ObjectDisposedException>(() => reader.SwipeWait(5000));
 			Assert.Throws<ObjectDisposedException>(() => reader.Config);
+
+			// Disposed while a second swipe's thread waits to deliver the card: the card still arrives.
+			states.Clear();
+			int swipes = 0;
+			reader = new MagStripe2();
+			reader.Enable();
+			reader.OnStatus += delegate(StatusData status) { states.Add(status.State); };
+			reader.OnSwipe += delegate(MagStripeData data) { swipes++; };
+			reader.Swipe();
+			SwipeCard(Card);
+			Pump(() => swipes == 1);
+			reader.Swipe();
+			Pump(() => states.Count == 3);
+			SwipeCard(Card);
+			while (reader.IsSwipePending)
+				Thread.Sleep(5);
+
+			reader.Dispose();
+			Pump(() => swipes == 2);
+
+			Assert.Equal(2, swipes);
+			Assert.Equal(new[] { States.READY, States.IDLE, States.READY, States.STOPPED, States.IDLE }, states.ToArray());
 		}
 	}
 }
