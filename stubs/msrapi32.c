@@ -47,8 +47,8 @@ typedef struct {
 } MSR_VERSIONINFO;
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
-/* Each open gets its own handle, the next free slot after the last one taken, so a handle
- * closed twice (as the library's finalizer may) does not close a later open. */
+/* Each open gets its own handle, the next free slot after the last one taken, so a stale
+ * handle closed twice does not close a later open. */
 static struct {
 	char device[MAX_STRING];
 	int open;
