@@ -30,42 +30,38 @@ namespace Symbol.MagStripe2
 		{
 			get
 			{
-				bool f = true;
+				bool found = true;
 
 				// Devices.Resource must already be set, because enumeration builds a PInvokes from
 				// it; the MagStripe2 constructors set it first.
 				if( pSupportedDevices == null)
 				{
 					MSR_FINDINFO Find = new MSR_FINDINFO();
-					PInvokes p = new PInvokes(Resource);
+					PInvokes pinvokes = new PInvokes(Resource);
 					
-					IntPtr iptr = new IntPtr(0);
+					IntPtr ipFindHandle = IntPtr.Zero;
 
 					ArrayList DevList = new ArrayList();
 
 					// The do-while adds the entry from FindFirst before asking FindNext for more.
-					p.FindFirst(ref Find, ref iptr);
+					pinvokes.FindFirst(ref Find, ref ipFindHandle);
 
 					do
 					{
 						// Names are normalized: device "abc.dll" becomes "ABC", and port "COM1:"
 						// becomes "COM1".
-						string temp = Find.szDeviceName;
-						temp = temp.ToUpper();
-						Find.szDeviceName = temp.Replace(".DLL","");
-						
-						temp = Find.szPortName;
-						Find.szPortName = temp.Replace(":","");
+						Find.szDeviceName = Find.szDeviceName.ToUpper().Replace(".DLL","");
+						Find.szPortName = Find.szPortName.Replace(":","");
 
 						DevList.Add(new Device(Find.szPortName, Find.szDeviceName, Find.szFriendlyName));
 						// A new record is used for each FindNext so fields from the previous
 						// device do not carry over.
 						Find = new MSR_FINDINFO();						
-						f = p.FindNext(ref Find, iptr);
+						found = pinvokes.FindNext(ref Find, ipFindHandle);
 
-					}while (f == true);
+					}while (found == true);
 					
-					p.FindClose(iptr);
+					pinvokes.FindClose(ipFindHandle);
 					pSupportedDevices =(Device[])DevList.ToArray(typeof(Device));  
 				}
 
