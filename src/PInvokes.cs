@@ -91,7 +91,7 @@ namespace Symbol.MagStripe2
         /// any other value means true.
         /// </summary>
         [DllImport("COREDLL.dll", EntryPoint = "CreateEvent")]
-        private static extern IntPtr CreateEvent(IntPtr u, UInt32 bManualReset,
+        private static extern IntPtr CreateEvent(IntPtr ipEventAttributes, UInt32 bManualReset,
             UInt32 bInitialState, string sName);
 
         [DllImport("COREDLL.dll", EntryPoint = "CloseHandle")]
@@ -399,9 +399,7 @@ namespace Symbol.MagStripe2
         /// </summary>
         internal uint WaitForSingleObject_W(IntPtr lpHandle, uint dwMilliseconds)
         {
-            UInt32 rv = WaitForSingleObject(lpHandle, dwMilliseconds);
-
-            return rv;
+            return WaitForSingleObject(lpHandle, dwMilliseconds);
         }
 
         internal void ResetEvent(IntPtr hEvent)
@@ -422,10 +420,10 @@ namespace Symbol.MagStripe2
             }
         }
 
-        internal IntPtr CreateEvent_W(IntPtr hEvent, UInt32 bManualReset,
+        internal IntPtr CreateEvent_W(IntPtr ipEventAttributes, UInt32 bManualReset,
             UInt32 bInitialState, string sName)
         {
-            IntPtr hEventHandle = CreateEvent(hEvent, bManualReset, bInitialState, sName);
+            IntPtr hEventHandle = CreateEvent(ipEventAttributes, bManualReset, bInitialState, sName);
             if (hEventHandle == IntPtr.Zero)
             {
                 throw new Exception("CreateEvent : " + this.Resource.GetString("ERROR_CREATEEVENT"));
