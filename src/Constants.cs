@@ -9,11 +9,11 @@ namespace Symbol.MagStripe2
 		/// Each string is marshalled as a fixed 260-character inline buffer, so field order and
 		/// SizeConst must match the native struct layout exactly.
 		/// </summary>
-		[System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst=260)]
+		[System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst=PInvokes.MaxStringLength)]
 		internal string szDLLVersion;
-		[System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst=260)]
+		[System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst=PInvokes.MaxStringLength)]
 		internal string szFWVersion;
-		[System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst=260)]
+		[System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst=PInvokes.MaxStringLength)]
 		internal string szAPIVersion;
 	}
 
@@ -26,14 +26,14 @@ namespace Symbol.MagStripe2
 		/// Same fixed 260-character inline layout as MSR_VERSIONINFO; longer native strings are
 		/// truncated on marshalling.
 		/// </summary>
-		[System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst=260)]
+		[System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst=PInvokes.MaxStringLength)]
 		internal string szDeviceName;		//	Device Name - such as MSR0, etc
-		[System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst=260)]
+		[System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst=PInvokes.MaxStringLength)]
 		internal string szPortName;			//	Port Name – such as USB
 
-		[System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst=260)]
+		[System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst=PInvokes.MaxStringLength)]
 		internal string szFriendlyName;		//  Plug and Play friendly name
-		[System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst=260)]
+		[System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst=PInvokes.MaxStringLength)]
 		internal string szRegistryBasePath;	//	base registry path for this instance
 	}
 
