@@ -629,7 +629,7 @@ namespace Symbol.MagStripe2
 		
 		/// <summary>
 		/// Start of private methods
-		/// SwipeSync: Manage the swipe request
+		/// SyncSwipe: Manage the swipe request
 		/// </summary>
 		/// 
 		private MagStripeData SyncSwipe(int timeout)
@@ -677,7 +677,7 @@ namespace Symbol.MagStripe2
         /// </summary>
         public Results EnterDebitPIN(int Timeout, string PANData)
         {
-            if (Timeout < 0 || Timeout > 65535)
+            if (Timeout < 0 || Timeout > ushort.MaxValue)
 				throw new InvalidUsageException("Timeout: " + Resource.GetString("INVALID_TIMEOUT"));
 			
 			if(PANData == null || PANData == string.Empty)
@@ -707,7 +707,7 @@ namespace Symbol.MagStripe2
 		/// </summary>
 		public PINData EnterDebitPINWait(int Timeout, string PANData)
 		{
-			if (Timeout < 0 || Timeout > 65535)
+			if (Timeout < 0 || Timeout > ushort.MaxValue)
 				throw new InvalidUsageException("Timeout: " + Resource.GetString("INVALID_TIMEOUT"));
 			
 			if(PANData == null || PANData == string.Empty)
@@ -743,7 +743,7 @@ namespace Symbol.MagStripe2
 			byte[] PINEncryptedBuffer = new byte[36];
 			byte[] EncryptedPINBuffer = null;
 			Results result;
-			result = (Results)PInvokes.GetPINBlock(PANData, pConfig.PINEncryptionFormat, (ushort)Timeout, ref PINEncryptedBuffer);
+			result = PInvokes.GetPINBlock(PANData, pConfig.PINEncryptionFormat, (ushort)Timeout, ref PINEncryptedBuffer);
 			if (result == Results.SUCCESS)
 			{
 				EncryptedPINBuffer = new byte[ENCRYPTEDBUFFER_MAXSIZE];
