@@ -111,21 +111,20 @@ namespace Symbol.MagStripe2
             // Tracks are searched in order. Each track's search starts where the previous match
             // ended, so a later track cannot reuse an earlier track's text. A track whose decode
             // flag is false stays empty and does not move the search position.
-            string strData = pData;
             int startLocation = 0;
             this.pTrack1 = this.pTrack2 = this.pTrack3 = "";
 
             if (this.pTrack1Decode == true)
             {   //extract track1 data                                
-                this.pTrack1 = GetData(strData, TrackDataSentinels.Track1, ref startLocation);
+                this.pTrack1 = GetData(pData, TrackDataSentinels.Track1, ref startLocation);
             }
             if (this.pTrack2Decode == true)
             {   //extract track2 data
-                this.pTrack2 = GetData(strData, TrackDataSentinels.Track2, ref startLocation);
+                this.pTrack2 = GetData(pData, TrackDataSentinels.Track2, ref startLocation);
             }
             if (this.pTrack3Decode == true)
             {   //extract track3 data
-                this.pTrack3 = GetData(strData, TrackDataSentinels.Track3, ref startLocation);
+                this.pTrack3 = GetData(pData, TrackDataSentinels.Track3, ref startLocation);
             }
         }
 
@@ -143,20 +142,19 @@ namespace Symbol.MagStripe2
             // Example: for "%ABC?;123?" and pair ("%","?"), start is at 0 and end at 4, so "ABC"
             // is returned and startLocation becomes 4. Track 2 with (";","?") then finds ";" at 5
             // and "?" at 9 and returns "123".
-            int index, index2;
+            int startIndex, endIndex;
             string extractedData = String.Empty;
 
             for (int i = 0; i < sentinels.Length; i++)
             {
-                index = startLocation;                
-                index = strData.IndexOf(sentinels[i].StartSentinel, index);
-                if (index != -1)
+                startIndex = strData.IndexOf(sentinels[i].StartSentinel, startLocation);
+                if (startIndex != -1)
                 {                    
-                    index2 = strData.IndexOf(sentinels[i].EndSentinel, index + sentinels[i].StartSentinel.Length);
-                    if (index2 != -1)
+                    endIndex = strData.IndexOf(sentinels[i].EndSentinel, startIndex + sentinels[i].StartSentinel.Length);
+                    if (endIndex != -1)
                     {
-                        extractedData = strData.Substring((index + sentinels[i].StartSentinel.Length), (index2 - index - sentinels[i].StartSentinel.Length));
-                        startLocation = index2;
+                        extractedData = strData.Substring((startIndex + sentinels[i].StartSentinel.Length), (endIndex - startIndex - sentinels[i].StartSentinel.Length));
+                        startLocation = endIndex;
                         break;
                     }
                 }
@@ -174,10 +172,9 @@ namespace Symbol.MagStripe2
 		{
 			// The PAN search starts at 0, independent of the track positions.
 			pPANData = string.Empty;
-            string strData = pData;
             int startLocation = 0;
 
-            this.pPANData = GetData(strData, PANDataSentinels, ref startLocation);
+            this.pPANData = GetData(pData, PANDataSentinels, ref startLocation);
 
             if (this.pPANData == String.Empty)
                 return false;
