@@ -94,12 +94,12 @@ namespace Symbol.MagStripe2
 		/// </summary>
 		private static string Mask(string Number)
         {
-            StringBuilder string1 = new StringBuilder(Number);
-            for (int i = 0; i < string1.Length - 4; i++)
+            StringBuilder masked = new StringBuilder(Number);
+            for (int i = 0; i < masked.Length - 4; i++)
             {
-                string1[i] = 'X';
+                masked[i] = 'X';
             }
-            return string1.ToString();
+            return masked.ToString();
         }
 		
 		/// <summary>
