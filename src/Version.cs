@@ -45,9 +45,7 @@ namespace Symbol.MagStripe2
             pFWVersion = vi.szFWVersion;
             pAPIVersion = vi.szAPIVersion;
 
-            System.Reflection.Assembly asmb = System.Reflection.Assembly.GetExecutingAssembly();
-            AssemblyName An = asmb.GetName();
-            pAsmVersion = An.Version.ToString(3);
+            pAsmVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString(3);
 		}
 
         /// <summary>
