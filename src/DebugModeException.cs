@@ -6,19 +6,19 @@ namespace Symbol.MagStripe2
 	/// </summary>
 	internal class DebugModeException : System.Exception
 	{
-		private int num;
+		private int pDebugResult;
 
 		/// <summary>
 		/// Keeps a numeric value next to the message, readable through DebugResult.
 		/// </summary>
 		internal DebugModeException(string sMessage, int debugInfo) : base(sMessage)
 		{
-			num = debugInfo;
+			pDebugResult = debugInfo;
 		}
 
 		public int DebugResult
 		{
-			get{ return num;}
+			get{ return pDebugResult;}
 		}
 	}
 	/// <summary>
