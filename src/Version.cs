@@ -1,7 +1,6 @@
 namespace Symbol.MagStripe2
 {
     using System;
-    using System.Reflection;
 	#region Class Version
 
     /// <summary>
